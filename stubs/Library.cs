@@ -98,6 +98,16 @@ namespace PELDEBEX.Library.FormLibrary
             Controls.AddRange(new Control[] { m_cmdCancel, m_lblMessage, m_barProgress });
         }
 
+        /// <summary>
+        /// Mono disables every window while a dialog shows on any thread; Windows leaves this one,
+        /// of another thread, usable, so Cancel stays in reach while the worker asks the user.
+        /// </summary>
+        protected override void OnEnabledChanged(EventArgs e)
+        {
+            base.OnEnabledChanged(e);
+            if (!Enabled) BeginInvoke(new Action(() => Enabled = true));
+        }
+
         public void ShowProgress(int value, int maximum, string message)
         {
             m_barProgress.Maximum = maximum;
