@@ -48,7 +48,7 @@ namespace PELDEBEX.Client.Phone.Action {
 
 			// ParentType runs after initControls, so its entity-based label replaces the localized
 			// parent label. For AccountSub it hides the parent row entirely.
-			ParentName = parentName; ParentType = parentType; IfParentReadOnly = true;
+			ParentName = parentName; ParentType = parentType; IfParentReadOnly = ifReadOnly;
 		}
 
 		private void initControls() {
