@@ -30,8 +30,10 @@ namespace PELDEBEX.Library.FormLibrary
     }
 
     /// <summary>
-    /// Runs _Run on a worker thread while a progress window, owned by the given form, shows its
-    /// progress; the window's Cancel button sets IfCancel. What _Run throws reaches Run's caller.
+    /// Runs _Run on a worker thread, beside a progress window with a Cancel button that sets
+    /// IfCancel. The window is the worker's, so that one thread alone shows the run's windows:
+    /// the caller only keeps its own windows serviced until the run ends, and the owner, being
+    /// the caller's, does not own the window. What _Run throws reaches Run's caller.
     /// </summary>
     public abstract class AsyncWorker<TParam, TResult>
     {
@@ -45,39 +47,39 @@ namespace PELDEBEX.Library.FormLibrary
 
         protected abstract TResult _Run(TParam param);
 
+        /// <summary>
+        /// Shows the progress, then lets the window handle what is waiting, such as a Cancel click.
+        /// </summary>
         protected void OnWorkerProgress(int value, int maximum, string message)
         {
-            m_window.BeginInvoke(new Action(() => m_window.ShowProgress(value, maximum, message)));
+            m_window.ShowProgress(value, maximum, message);
+            Application.DoEvents();
         }
 
         public TResult Run(TParam param, bool showProgress, bool canCancel, Form owner)
         {
             TResult result = default(TResult);
             ExceptionDispatchInfo error = null;
-            using (m_window = new ProgressWindow())
-            {
-                m_window.Opacity = showProgress ? 1 : 0;
-                m_window.m_cmdCancel.Enabled = canCancel;
-                m_window.m_cmdCancel.Click += delegate { m_ifCancel = true; };
-                m_window.Shown += delegate
+            Thread thread = new Thread(() =>
+                {
+                    using (m_window = new ProgressWindow())
                     {
-                        Thread thread = new Thread(() =>
-                            {
-                                try
-                                {
-                                    result = _Run(param);
-                                }
-                                catch (Exception e)
-                                {
-                                    error = ExceptionDispatchInfo.Capture(e);
-                                }
-                                m_window.BeginInvoke(new Action(m_window.Close));
-                            });
-                        thread.SetApartmentState(ApartmentState.STA);
-                        thread.Start();
-                    };
-                m_window.ShowDialog(owner);
-            }
+                        m_window.m_cmdCancel.Enabled = canCancel;
+                        m_window.m_cmdCancel.Click += delegate { m_ifCancel = true; };
+                        if (showProgress) m_window.Show();
+                        try
+                        {
+                            result = _Run(param);
+                        }
+                        catch (Exception e)
+                        {
+                            error = ExceptionDispatchInfo.Capture(e);
+                        }
+                    }
+                });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            while (!thread.Join(50)) Application.DoEvents();
             if (error != null) error.Throw();
             return result;
         }
@@ -91,21 +93,12 @@ namespace PELDEBEX.Library.FormLibrary
 
         public ProgressWindow()
         {
+            Name = "ProgressWindow";
             ClientSize = new Size(320, 80);
             FormBorderStyle = FormBorderStyle.FixedDialog;
             ControlBox = false;
-            StartPosition = FormStartPosition.CenterParent;
+            StartPosition = FormStartPosition.CenterScreen;
             Controls.AddRange(new Control[] { m_cmdCancel, m_lblMessage, m_barProgress });
-        }
-
-        /// <summary>
-        /// Mono disables every window while a dialog shows on any thread; Windows leaves this one,
-        /// of another thread, usable, so Cancel stays in reach while the worker asks the user.
-        /// </summary>
-        protected override void OnEnabledChanged(EventArgs e)
-        {
-            base.OnEnabledChanged(e);
-            if (!Enabled) BeginInvoke(new Action(() => Enabled = true));
         }
 
         public void ShowProgress(int value, int maximum, string message)

@@ -133,7 +133,7 @@ public abstract class HostTest : IDisposable
                     Form[] forms;
                     try { forms = Application.OpenForms.Cast<Form>().ToArray(); }
                     catch (InvalidOperationException) { return; }
-                    foreach (Form form in forms.Where(f => f.Owner == null && f.Visible && seen.Add(f)))
+                    foreach (Form form in forms.Where(f => f.Name != "ProgressWindow" && f.Visible && seen.Add(f)))
                     {
                         Dialogs.Add(form.Text);
                         Action<Form> answer = answered < answers.Length ? answers[answered++] : f => f.Close();

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Windows.Forms;
-using PELDEBEX.Client.Global;
 using PELDEBEX.ServerCluster.Client;
 using PELDEBEX.ServerCluster.Common;
 using Xunit;
@@ -90,9 +89,9 @@ public class UnknownCallTests : HostTest
 
         Associate(LogPanel, EntityType.ContactEntity, ann, null, new[] { call }, f =>
             {
-                Form progress = Application.OpenForms.Cast<Form>().Single(w => w.Owner == Global.FrmMain);
-                progress.Invoke(new MethodInvoker(() => Click(progress, "m_cmdCancel")));
                 Yes(f);
+                Form progress = Application.OpenForms.Cast<Form>().Single(w => w.Name == "ProgressWindow");
+                progress.BeginInvoke(new MethodInvoker(() => Click(progress, "m_cmdCancel")));
             }, Ok);
 
         Assert.Equal(new[] { "Link Call", "Cancelled" }, Dialogs);
