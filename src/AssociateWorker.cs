@@ -36,7 +36,7 @@ namespace PELDEBEX.Client.Phone.Action
         /// Collects every call linked during one run, including calls picked up from earlier
         /// unknown calls from the same number.
         /// </summary>
-        private readonly List<NewPhoneEventArgs> m_updateList = new List<NewPhoneEventArgs>();
+        private List<NewPhoneEventArgs> m_updateList = new List<NewPhoneEventArgs>();
         private object m_sender;
         private AssociateEventArgs m_associateArgs;
 
@@ -66,9 +66,11 @@ namespace PELDEBEX.Client.Phone.Action
 
             m_associateArgs = param;
 
-            // Both flags are reset on each run so a worker reused after a refusal asks again.
+            // Both flags and the list are reset on each run so a worker reused after a refusal asks
+            // again and returns only the calls of this run.
             m_ifConfirmLink = true;
             m_ifAssociate = true;
+            m_updateList = new List<NewPhoneEventArgs>();
 
             foreach (NewPhoneEventArgs args in m_associateArgs.Phones)
             {

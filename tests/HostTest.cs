@@ -113,8 +113,7 @@ public abstract class HostTest : IDisposable
     }
 
     /// <summary>
-    /// Raises the Associate action as the host does. Each dialog is answered, on its own thread, by
-    /// the next answer; one with no answer left is closed.
+    /// Raises the Associate action as the host does, answering its dialogs.
     /// </summary>
     protected void Associate(string moduleName, EntityType entityType, IEntityItem entity, IEntityItem parent,
                              NewPhoneEventArgs[] phones, params Action<Form>[] answers)
@@ -123,6 +122,16 @@ public abstract class HostTest : IDisposable
             {
                 ModuleName = moduleName, EntityType = entityType, Entity = entity, Parent = parent, Phones = phones
             };
+        Answering(() => Assert.Null(BaseClass.RaiseSupportedAction("Phone.Action.SupportedKeys.Associate", this, args)),
+                  answers);
+    }
+
+    /// <summary>
+    /// Runs the action while each dialog that opens is answered, on its own thread, by the next
+    /// answer; one with no answer left is closed.
+    /// </summary>
+    protected void Answering(Action action, params Action<Form>[] answers)
+    {
         HashSet<Form> seen = new HashSet<Form>();
         int answered = 0;
         ExceptionDispatchInfo failure = null;
@@ -148,7 +157,7 @@ public abstract class HostTest : IDisposable
                     }
                 };
             timer.Start();
-            Assert.Null(BaseClass.RaiseSupportedAction("Phone.Action.SupportedKeys.Associate", this, args));
+            action();
         }
         if (failure != null) failure.Throw();
     }

@@ -1,5 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
 using PELDEBEX.Client.Framework.Default.Types;
+using PELDEBEX.Client.Framework.Phone.Action.EventArgs;
+using PELDEBEX.Client.Global;
+using PELDEBEX.Client.Phone.Action;
 using PELDEBEX.ServerCluster.Client;
 using PELDEBEX.ServerCluster.Common;
 using Xunit;
@@ -52,5 +56,29 @@ public class KnownCallTests : HostTest
         Assert.True(IsLinked(ann, call));
         Assert.True(IsLinked(renewal, call));
         Assert.Equal(2, Store.ItemRelationDB.Relations.Count);
+    }
+
+    [Fact]
+    public void WorkerRunAgainReturnsAndAnnouncesOnlyTheCallsOfThatRun()
+    {
+        IEntityItem ann = AddContact("Ann", "Lee");
+        var first = AddCall("555 010 2000", isKnown: true);
+        var second = AddCall("555 010 2001", isKnown: true);
+        AssociateWorker worker = new AssociateWorker(this);
+        IList<NewPhoneEventArgs> firstRun = null, secondRun = null;
+
+        Answering(() => firstRun = worker.Run(new AssociateEventArgs
+            {
+                ModuleName = LogPanel, EntityType = EntityType.ContactEntity, Entity = ann, Phones = new[] { first }
+            }, true, true, Global.FrmMain), Yes);
+        Answering(() => secondRun = worker.Run(new AssociateEventArgs
+            {
+                ModuleName = LogPanel, EntityType = EntityType.ContactEntity, Entity = ann, Phones = new[] { second }
+            }, true, true, Global.FrmMain), Yes);
+
+        Assert.Equal(new[] { "Link Call", "Link Call" }, Dialogs);
+        Assert.Same(first, firstRun.Single());
+        Assert.Same(second, secondRun.Single());
+        Assert.Same(second, Announcements[1].Items.Single());
     }
 }
