@@ -192,8 +192,8 @@ namespace PELDEBEX.Client.Phone.Action
 
         /// <summary>
         /// Asks the user to confirm or edit a contact, and optionally a company, for an unknown
-        /// call, then inserts them and links the call. Returns false on cancel, a duplicate or a
-        /// failed insert, and nothing is linked in those cases.
+        /// call, then inserts them and links the call. Returns false on cancel, a duplicate, a
+        /// failed insert or a link that is refused or fails, and nothing is linked in those cases.
         /// </summary>
         private bool PopulateContact(IEntityItem entity, bool ifCompany, NewPhoneEventArgs args,
                                      out ContactItem contactItem, out string phoneNumber)
@@ -338,7 +338,7 @@ namespace PELDEBEX.Client.Phone.Action
                 contactItem = (ContactItem)CommonDB.GetEntityItem(new EntityBase(EntityType.ContactEntity, contact.Contact.Id));
 
                 // This link is made without the duplicate check, since the contact is brand new.
-                InsertCallLink(contactItem, null, args, false);
+                if (!InsertCallLink(contactItem, null, args, false)) return false;
 
                 return true;
             }
