@@ -32,6 +32,7 @@ namespace PELDEBEX.Client.Phone.Action {
 		/// Required designer variable.
 		/// </summary>
 		private System.ComponentModel.Container components = null;
+		private EntityType m_parentType;
 
 		public frmUnknown(string phoneNumber, string firstName, string lastName, string parentName, EntityType parentType, bool ifReadOnly) {
 			//
@@ -87,7 +88,7 @@ namespace PELDEBEX.Client.Phone.Action {
 		/// </summary>
 		private EventArgs onEntityNameChanged(string key, object sender, EventArgs e) {
 			m_lblInfo.Text = string.Format("Please confirm the information below prior to populating a new {0} with the number:", Entity.GetCurrentEntityName(EntityType.Account, true, false)); 
-			m_lblParentName.Text = string.Format("{0} name:", Entity.GetCurrentEntityName(EntityType.Company, true, true)); 
+			m_lblParentName.Text = string.Format("{0} name:", Entity.GetCurrentEntityName(m_parentType, true, true)); 
 
 			return null;
 		}
@@ -373,7 +374,8 @@ namespace PELDEBEX.Client.Phone.Action {
 
 		public EntityType ParentType {
 			// AccountSub has no parent field, so both the label and the text box are hidden.
-			set { if (value == EntityType.AccountSub) { m_lblParentName.Visible = false; m_txtParentName.Visible = false; }
+			set { m_parentType = value;
+				  if (value == EntityType.AccountSub) { m_lblParentName.Visible = false; m_txtParentName.Visible = false; }
 				  else { m_lblParentName.Visible = true; m_txtParentName.Visible = true; 
 
 						m_lblParentName.Text = string.Format("{0} name:", Entity.GetCurrentEntityName(value, true, true)); 
