@@ -65,16 +65,17 @@ public class KnownCallTests : HostTest
         var first = AddCall("555 010 2000", isKnown: true);
         var second = AddCall("555 010 2001", isKnown: true);
         AssociateWorker worker = new AssociateWorker(this);
-        IList<NewPhoneEventArgs> firstRun = null, secondRun = null;
+        IList<NewPhoneEventArgs> Run(NewPhoneEventArgs call)
+        {
+            IList<NewPhoneEventArgs> result = null;
+            Answering(() => result = worker.Run(new AssociateEventArgs
+                {
+                    ModuleName = LogPanel, EntityType = EntityType.ContactEntity, Entity = ann, Phones = new[] { call }
+                }, true, true, Global.FrmMain), Yes);
+            return result;
+        }
 
-        Answering(() => firstRun = worker.Run(new AssociateEventArgs
-            {
-                ModuleName = LogPanel, EntityType = EntityType.ContactEntity, Entity = ann, Phones = new[] { first }
-            }, true, true, Global.FrmMain), Yes);
-        Answering(() => secondRun = worker.Run(new AssociateEventArgs
-            {
-                ModuleName = LogPanel, EntityType = EntityType.ContactEntity, Entity = ann, Phones = new[] { second }
-            }, true, true, Global.FrmMain), Yes);
+        IList<NewPhoneEventArgs> firstRun = Run(first), secondRun = Run(second);
 
         Assert.Equal(new[] { "Link Call", "Link Call" }, Dialogs);
         Assert.Same(first, firstRun.Single());
