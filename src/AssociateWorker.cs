@@ -213,22 +213,22 @@ namespace PELDEBEX.Client.Phone.Action
 
             string parentName;
             EntityType parentType;
-            bool isParentNew;
+            bool isParentReadOnly;
             if (ifCompany)
             {
                 parentName = companyName;
                 parentType = EntityType.CompanyEntity;
                 // The flag passed to the dialog is false for the company case and true otherwise.
-                isParentNew = false;
+                isParentReadOnly = false;
             }
             else
             {
                 parentName = entity.Name;
                 parentType = entity.EntityType;
-                isParentNew = true;
+                isParentReadOnly = true;
             }
 
-            using (frmUnknown frmU = new frmUnknown(phoneNumber, firstName, lastName, parentName, parentType, isParentNew))
+            using (frmUnknown frmU = new frmUnknown(phoneNumber, firstName, lastName, parentName, parentType, isParentReadOnly))
             {
                 // Cancelling the dialog leaves contactItem null and phoneNumber set to the raw
                 // number.
