@@ -476,10 +476,10 @@ namespace PELDEBEX.Client.Phone.Action
                     PELDEBEXMessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     return true;
                 }
-                string name = args.Phone.Direction == ItemDirection.Incoming
-                                  ? args.Phone.CallerNumber
-                                  : args.Phone.DialNumber;
-                string progressMessage = string.Format(LanguageService.GetString("Progress.Phone.3"), name, i + 1, phoneUserItems.Count);
+                string callNumber = args.Phone.Direction == ItemDirection.Incoming
+                                        ? args.Phone.CallerNumber
+                                        : args.Phone.DialNumber;
+                string progressMessage = string.Format(LanguageService.GetString("Progress.Phone.3"), callNumber, i + 1, phoneUserItems.Count);
                 OnWorkerProgress(i, phoneUserItems.Count, progressMessage);
 
                 // The confirmation was already given for this run, so no duplicate check is done
