@@ -329,9 +329,8 @@ namespace PELDEBEX.Client.Phone.Action
                 catch (Exception e)
                 {
                     m_logger.Error("Failed to insert contact record into database!", e);
-                    string message = e.Message;
                     string caption = LanguageService.GetString("Common.Dialog.11");
-                    PELDEBEXMessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    PELDEBEXMessageBox.Show(e.Message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     return false;
                 }
 
