@@ -57,7 +57,7 @@ namespace PELDEBEX.Client.Phone.Action {
 			// None.
 			DialogResult = DialogResult.Cancel;
 
-			m_txtParentName.Text = ""; m_txtFirstName.Text = ""; m_txtLastName.Text = "";; m_txtPhoneNumber.Text = "";
+			m_txtParentName.Text = ""; m_txtFirstName.Text = ""; m_txtLastName.Text = ""; m_txtPhoneNumber.Text = "";
 
 			m_cmdOK.Enabled = false;
 
